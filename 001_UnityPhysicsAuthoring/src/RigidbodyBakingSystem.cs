@@ -61,5 +61,29 @@ namespace Unity.Physics.Authoring
                 m_SavedSmulationMode = k_InvalidSimulationMode;
             }
         }
+
+        protected override void OnUpdate()
+        {
+            var bakedAny = false;
+            using var ecb = new EntityCommandBuffer(Unity.Collections.Allocator.Temp);
+            foreach (var (bodyData, entity) in SystemAPI.Query<RigidbodyBakingData>().WithEntityAccess())
+            {
+                // Colliders are baked before this system; a body without one gets a unit sphere's mass.
+                var massProperties = EntityManager.HasComponent<PhysicsCollider>(entity) ?
+                    EntityManager.GetComponentData<PhysicsCollider>(entity).MassProperties :
+                    MassProperties.UnitSphere;
+                ecb.AddComponent(entity, CreatePhysicsMass(bodyData, massProperties));
+                bakedAny = true;
+            }
+            ecb.Playback(EntityManager);
+
+            // In play mode the engine's simulation mode is saved once and set to Script; OnDestroy
+            // restores it.
+            if (bakedAny && m_ProcessSimulationModeChange && m_SavedSmulationMode == k_InvalidSimulationMode)
+            {
+                m_SavedSmulationMode = UnityEngine.Physics.simulationMode;
+                UnityEngine.Physics.simulationMode = SimulationMode.Script;
+            }
+        }
     }
 }

@@ -17,3 +17,8 @@ public struct CatWalk : IComponentData
 {
     public float2 directionWithSpeed;
 }
+public struct CatState : IComponentData
+{
+    public double StateStartTime;
+    public float StateDuration;
+}

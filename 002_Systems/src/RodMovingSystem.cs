@@ -2,6 +2,8 @@ using Unity.Entities;
 using Unity.Transforms;
 using UnityEngine;
 
+public struct Rod : IComponentData { }
+
 public partial class RodMovingSystem : SystemBase
 {
     /// <summary>

@@ -17,3 +17,10 @@ public struct CrowdPrefab : IBufferElementData
 {
     public Entity value;
 }
+public struct SmallCat : IComponentData
+{
+    public float LaughScore;
+    public int SpriteIndex;
+    public double LastSpriteSetTime;
+    public double NextEffectRequestTime;
+}
