@@ -74,6 +74,7 @@ namespace Unity.Mathematics
         public const float PI = 3.14159265f;
 
         public static float sin(float x) => System.MathF.Sin(x);
+        public static float radians(float degrees) => degrees * PI / 180;
         public static float lerp(float x, float y, float s) => x + s * (y - x);
         public static float max(float x, float y) => System.MathF.Max(x, y);
     }

@@ -131,6 +131,11 @@ public class JobTests
         Assert.Equal((endTime - 0.4f, endTime), (Get<SpriteAlphaFade>(effect).startTime, Get<SpriteAlphaFade>(effect).endTime));
         Assert.Equal("(1.00, 2.00, 0.00)", Position(effect));
         Assert.InRange(Get<PhysicsVelocity>(effect).Linear.y, 1, 2);
+
+        for (var i = 0; i < 4; i++) Make(new LolEffectRequest());
+        world.Update(1);
+        // tilted by at most 30 degrees about z
+        Assert.All(Em.CreateEntityQuery(typeof(LifeTime)).ToEntityArray(Allocator.Temp), e => Assert.InRange(Get<LocalTransform>(e).Rotation.z, -0.26f, 0.26f));
     }
 
     [Fact]

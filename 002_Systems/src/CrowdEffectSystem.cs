@@ -2,7 +2,7 @@ using Unity.Entities;
 using Unity.Transforms;
 using Random = Unity.Mathematics.Random;
 
-public class CrowdEffectSystem : SystemBase
+public partial class CrowdEffectSystem : SystemBase
 {
   private EntityQuery requestQuery;
 
@@ -29,7 +29,7 @@ public class CrowdEffectSystem : SystemBase
 					var e = ecb.Instantiate(lolPrefabBuffer[prefabIndex].Value);
 					ecb.SetComponent(e, LocalTransform
 						.FromPositionRotation(request.targetPosition,
-							Unity.Mathematics.quaternion.Euler(0, 0, UnityEngine.Random.Range(-30, 30))));
+							Unity.Mathematics.quaternion.Euler(0, 0, Unity.Mathematics.math.radians(UnityEngine.Random.Range(-30, 30)))));
 
 					var endTime = time + UnityEngine.Random.Range(0.5f, 1.3f);
 					ecb.AddComponent(e, new LifeTime { endTime = endTime });

@@ -1,6 +1,6 @@
 using Unity.Entities;
 
-public class CrowdSpriteAnimationSystem : SystemBase
+public partial class CrowdSpriteAnimationSystem : SystemBase
 {
   protected override void OnCreate()
   {

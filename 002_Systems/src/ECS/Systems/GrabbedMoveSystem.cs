@@ -65,7 +65,7 @@ namespace ECS.Systems
             if (touched)
             {
                 var status = SystemAPI.GetSingleton<CatFurStatus>();
-                status.LastTouchTime = Time.time; // 记录摸毛时间
+                status.LastTouchTime = UnityEngine.Time.time; // 记录摸毛时间
                 SystemAPI.SetSingleton(status);
             }
         }
