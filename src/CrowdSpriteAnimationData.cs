@@ -1,7 +1,5 @@
 using Unity.Entities;
-using 
-
-UnityEngine;
+using UnityEngine;
 using UnityEngine.Rendering;
 using Unity.Rendering;
 using Unity.Mathematics;
