@@ -6,7 +6,7 @@ using UnityEngine;
 using Unity.Transforms;
 using Unity.Mathematics;
 
-//* 挂在物体上，离开屏幕就销毁 (Step) */
+//* 挂在物体上，离开屏幕就销毁 */
 public struct MustInScreen : IComponentData { }
 
 /// <summary>
