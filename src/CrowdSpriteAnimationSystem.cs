@@ -13,23 +13,22 @@ public partial class CrowdSpriteAnimationSystem : SystemBase
   {
     var crowdSettings = SystemAPI.GetSingleton<CrowdSettings>();
     var crowdSpriteAnimationData = SystemAPI.GetSingleton<CrowdSpriteAnimationData>();
-    // The SmallCat component binds to animationData and the entity to smallCat.
-    foreach (var (animationData, smallCat) in SystemAPI
+    foreach (var (smallCat, entity) in SystemAPI
                  .Query<RefRW<SmallCat>>()
                  .WithEntityAccess())
     {
       
-      var deltaTime = (float) (CheckedStateRef.WorldUnmanaged.Time.ElapsedTime - animationData.ValueRO.LastSpriteSetTime);
+      var deltaTime = (float) (CheckedStateRef.WorldUnmanaged.Time.ElapsedTime - smallCat.ValueRO.LastSpriteSetTime);
       // Each matched entity must also carry a SpriteRenderer component object.
-      var spriteRenderer = base.EntityManager.GetComponentObject<UnityEngine.SpriteRenderer>(smallCat);
+      var spriteRenderer = base.EntityManager.GetComponentObject<UnityEngine.SpriteRenderer>(entity);
       if (deltaTime > crowdSpriteAnimationData.SpriteDuration)
       {
         // Any non-zero SpriteIndex counts as frame 1, so after one flip it alternates between 0
         // and 1.
-        if (animationData.ValueRO.SpriteIndex == 0)
+        if (smallCat.ValueRO.SpriteIndex == 0)
         {
        // Laugh score is read only at a flip, so a mood change shows on the next swap.
-       if (animationData.ValueRO.LaughScore >= crowdSettings.LaughSpriteAnimationThreshold)
+       if (smallCat.ValueRO.LaughScore >= crowdSettings.LaughSpriteAnimationThreshold)
           {
             spriteRenderer.sprite = UnityEngine.Resources.Load<UnityEngine.Sprite>(crowdSpriteAnimationData.laughSprite2.ToString());
           }
@@ -37,11 +36,11 @@ public partial class CrowdSpriteAnimationSystem : SystemBase
           {
             spriteRenderer.sprite = UnityEngine.Resources.Load<UnityEngine.Sprite>(crowdSpriteAnimationData.idleSprite2.ToString());
           }
-          animationData.ValueRW.SpriteIndex = 1;
+          smallCat.ValueRW.SpriteIndex = 1;
         }
         else
         {
-          if (animationData.ValueRO.LaughScore >= crowdSettings.LaughSpriteAnimationThreshold)
+          if (smallCat.ValueRO.LaughScore >= crowdSettings.LaughSpriteAnimationThreshold)
           {
             spriteRenderer.sprite = UnityEngine.Resources.Load<UnityEngine.Sprite>(crowdSpriteAnimationData.laughSprite1.ToString());
           }
@@ -49,10 +48,10 @@ public partial class CrowdSpriteAnimationSystem : SystemBase
           {
             spriteRenderer.sprite = UnityEngine.Resources.Load<UnityEngine.Sprite>(crowdSpriteAnimationData.idleSprite1.ToString());
           }
-          animationData.ValueRW.SpriteIndex = 0;
+          smallCat.ValueRW.SpriteIndex = 0;
         }
         // The timer restarts from now, so time overshooting SpriteDuration is not carried over.
-        animationData.ValueRW.LastSpriteSetTime = CheckedStateRef.WorldUnmanaged.Time.ElapsedTime;
+        smallCat.ValueRW.LastSpriteSetTime = CheckedStateRef.WorldUnmanaged.Time.ElapsedTime;
 
       }
     }
