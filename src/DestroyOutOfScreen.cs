@@ -25,17 +25,17 @@ public partial class DestroyOutOfScreenSystem : SystemBase
     protected override void OnUpdate()
     {
         //准备数据
-        var topright = Camera.main;
+        var camera = Camera.main;
         // With no main camera, nothing is removed this frame.
-        if (topright == null) return;
-        Rect v = topright.rect;
+        if (camera == null) return;
+        Rect v = camera.rect;
         // Half-extents, with margin added on every axis: orthographicSize 5, aspect 16/9 and a
         // full viewport give 10.89, 7, 12.
         AABB r = new AABB()
         {
             Center = float3.zero,
             //北距相机的物体会被释放，现：z轴建议10f
-            Extents = new float3(topright.orthographicSize * topright.aspect * v.width, topright.orthographicSize * v.height, 10f) + new float3(margin),
+            Extents = new float3(camera.orthographicSize * camera.aspect * v.width, camera.orthographicSize * v.height, 10f) + new float3(margin),
         };
 
         // Destruction is deferred so entities aren't removed while the query is iterating.
