@@ -51,14 +51,14 @@ public partial class SmallCatSpawningSystem : SystemBase
 
     private void Spawn()
     {
-        var spawner = SystemAPI.GetSingleton<SmallCatZone>();
-        var spawnPointBuffer = SystemAPI.GetSingletonBuffer<CrowdPrefab>();
+        var zone = SystemAPI.GetSingleton<SmallCatZone>();
+        var crowdPrefabBuffer = SystemAPI.GetSingletonBuffer<CrowdPrefab>();
 
-        var randomPos = new float2(UnityEngine.Random.Range(spawner.aabb.Min.x, spawner.aabb.Max.x),
-            UnityEngine.Random.Range(spawner.aabb.Min.y, spawner.aabb.Max.y));
+        var randomPos = new float2(UnityEngine.Random.Range(zone.aabb.Min.x, zone.aabb.Max.x),
+            UnityEngine.Random.Range(zone.aabb.Min.y, zone.aabb.Max.y));
 
         // The integer overload excludes the upper bound, so the index stays within the buffer.
-        var prefab = spawnPointBuffer[UnityEngine.Random.Range(0, spawnPointBuffer.Length)].value;
+        var prefab = crowdPrefabBuffer[UnityEngine.Random.Range(0, crowdPrefabBuffer.Length)].value;
 
         var entity = EntityManager.Instantiate(prefab);
         EntityManager.AddComponent<PhysicsMassOverride>(entity);
