@@ -13,7 +13,7 @@ namespace Unity.Physics.Authoring
     public partial class RigidbodyBakingSystem : SystemBase
     {
         bool m_ProcessSimulationModeChange;
-        SimulationMode m_SavedSmulationMode = k_InvalidSimulationMode;
+        SimulationMode m_SavedSimulationMode = k_InvalidSimulationMode;
         /// <summary>
         /// Cast of -1 marks that no simulation mode has been saved, so OnDestroy leaves the
         /// engine's mode alone.
@@ -54,11 +54,11 @@ namespace Unity.Physics.Authoring
         [UnityEngine.Scripting.Preserve]
         protected override void OnDestroy()
         {
-            if (m_SavedSmulationMode != k_InvalidSimulationMode)
+            if (m_SavedSimulationMode != k_InvalidSimulationMode)
             {
-                UnityEngine.Physics.simulationMode = m_SavedSmulationMode;
+                UnityEngine.Physics.simulationMode = m_SavedSimulationMode;
                 // Reset to the marker so the saved mode is restored at most once.
-                m_SavedSmulationMode = k_InvalidSimulationMode;
+                m_SavedSimulationMode = k_InvalidSimulationMode;
             }
         }
 
@@ -79,9 +79,9 @@ namespace Unity.Physics.Authoring
 
             // In play mode the engine's simulation mode is saved once and set to Script; OnDestroy
             // restores it.
-            if (bakedAny && m_ProcessSimulationModeChange && m_SavedSmulationMode == k_InvalidSimulationMode)
+            if (bakedAny && m_ProcessSimulationModeChange && m_SavedSimulationMode == k_InvalidSimulationMode)
             {
-                m_SavedSmulationMode = UnityEngine.Physics.simulationMode;
+                m_SavedSimulationMode = UnityEngine.Physics.simulationMode;
                 UnityEngine.Physics.simulationMode = SimulationMode.Script;
             }
         }
