@@ -50,10 +50,10 @@ public partial class LolEffectRequestByLaughPointSystem : SystemBase
 
                 // Interval is 0.2 / LaughScore, e.g. score 2 gives 0.1 s and score 0.01 gives 20
                 // s. The check above keeps zero and negative scores out.
-                float spawnTime = GetEffectSpawnInterval(sm.ValueRO.LaughScore);
+                float spawnInterval = GetEffectSpawnInterval(sm.ValueRO.LaughScore);
                 // Counting from now rather than the old time means one request per cat per frame,
                 // with no catch-up bursts.
-                sm.ValueRW.NextEffectRequestTime = (nowTime) + (spawnTime);
+                sm.ValueRW.NextEffectRequestTime = nowTime + spawnInterval;
 
                 // create and set component
                 var reqEntity = tempECB.CreateEntity(effectReqArcheType);
