@@ -44,7 +44,7 @@ namespace ECS.Systems
                          .WithEntityAccess())
             {
                 float elapsed = (float)(SystemAPI.Time.ElapsedTime - state.StateStartTime);
-                float duration = (float)state.StateDuration;
+                float duration = state.StateDuration;
                 float speedFactor = 1f + math.sin(math.lerp(0f, math.PI, elapsed / duration)) * 2f;
                 float2 step = walk.directionWithSpeed * SystemAPI.Time.DeltaTime * speedFactor;
                 float3 newPosition = transform.ValueRW.Position + new float3(step, 0f);

@@ -12,9 +12,8 @@ namespace ECS.Systems
         {
             // Runs only while something is grabbed, so LastTouchTime changes only during a drag.
             RequireForUpdate<Grabbed>();
-            var em = EntityManager;
             // Created here so GetSingleton in OnUpdate always finds exactly one instance.
-            em.CreateSingleton<CatFurStatus>();
+            EntityManager.CreateSingleton<CatFurStatus>();
         }
 
         protected override void OnUpdate()
